@@ -93,9 +93,11 @@ namespace TORVAVAN.Tests {
     }
 
     [Fact]
-    public void NullHashOrUnknownAliasGivesNoSignature() {
+    public void NullHashUnknownAliasOrFailedSigningGivesNoSignature() {
       Assert.Throws<ArgumentNullException>(() => Call(typeof(SignUsingCertificate), "SignData", store.Rsa, null, null));
       Assert.Null(Call(typeof(CngProvider), "SignFileHash", Alias("JAN-NOVAK RSA", store.Rsa), null));
+      // a hash as long as the 2048-bit key: its size is given, signing it fails
+      Assert.Null(Call(typeof(CngProvider), "SignFileHash", Alias("JAN-NOVAK RSA", store.Rsa), new byte[256]));
       Assert.Null(Call(typeof(CngProvider), "SignFileHash", "NOBODY - 01", Hash));
     }
   }

@@ -5,7 +5,7 @@ using System.Security.Permissions;
 
 namespace TORVAVAN {
   public static class SignUsingCertificate {
-    private const int Flag = 0x00010000;
+    private const int Flag = 0x00040000; // CRYPT_ACQUIRE_ONLY_NCRYPT_KEY_FLAG: always a CNG key handle
 
     [SecurityPermission(SecurityAction.LinkDemand, UnmanagedCode = true)]
     public static byte[] SignData(X509Certificate certificate, byte[] hash, System.Security.SecureString pin) {
@@ -22,7 +22,7 @@ namespace TORVAVAN {
       } finally {
         if (callerFreeProvider) {
           if (providerHandle != IntPtr.Zero) {
-            NativeMethods.CryptReleaseContext(providerHandle, 0);
+            NativeMethods.NCryptFreeObject(providerHandle);
           }
         }
       }
@@ -45,7 +45,7 @@ namespace TORVAVAN {
         }
       } catch {
         if (callerFree && providerHandle != IntPtr.Zero) {
-          NativeMethods.CryptReleaseContext(providerHandle, /*dwFlags*/0);
+          NativeMethods.NCryptFreeObject(providerHandle);
         }
         throw;
       }
@@ -65,8 +65,12 @@ namespace TORVAVAN {
       Console.WriteLine("Size of the signature: " + signatureSize);
 
       byte[] result = new byte[signatureSize];
-      NativeMethods.NCryptSignHash(providerHandle, IntPtr.Zero /*pPaddingInfo*/, hash, hash.Length,
+      error = NativeMethods.NCryptSignHash(providerHandle, IntPtr.Zero /*pPaddingInfo*/, hash, hash.Length,
         result, result.Length, ref signatureSize, /*dwFlags*/0);
+
+      if (error != 0) {
+        throw new Win32Exception(error);
+      }
 
       return result;
     }
@@ -85,6 +89,9 @@ namespace TORVAVAN {
 
     [System.Runtime.InteropServices.DllImport("advapi32.dll")]
     internal static extern bool CryptReleaseContext(IntPtr providerHandle, int flags);
+
+    [System.Runtime.InteropServices.DllImport("ncrypt.dll")]
+    internal static extern int NCryptFreeObject(IntPtr hObject);
 
     [System.Runtime.InteropServices.DllImport("ncrypt.dll")]
     internal static extern int NCryptSignHash(

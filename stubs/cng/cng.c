@@ -1,6 +1,6 @@
 /* Stand-in for the three Windows CNG functions that SignUsingCertificate calls by P/Invoke
- * (crypt32.dll CryptAcquireCertificatePrivateKey, advapi32.dll CryptReleaseContext, ncrypt.dll
- * NCryptSignHash), written on OpenSSL's libcrypto. The certificate handle is .NET's OpenSSL X509*;
+ * (crypt32.dll CryptAcquireCertificatePrivateKey, ncrypt.dll NCryptFreeObject and NCryptSignHash),
+ * written on OpenSSL's libcrypto. The certificate handle is .NET's OpenSSL X509*;
  * its key is read from the PFX that .NET keeps for CurrentUser\My, named by the SHA-1 thumbprint. */
 #include <errno.h>
 #include <stdio.h>
@@ -42,9 +42,9 @@ int CryptAcquireCertificatePrivateKey(X509 *cert, int flags, void *reserved, EVP
   return 1;
 }
 
-int CryptReleaseContext(EVP_PKEY *key, int flags) {
+int NCryptFreeObject(EVP_PKEY *key) {
   EVP_PKEY_free(key);
-  return 1;
+  return 0;
 }
 
 int NCryptSignHash(EVP_PKEY *key, void *paddingInfo, const unsigned char *hash, int hashLength,
