@@ -10,7 +10,7 @@ namespace TORVAVAN {
       x509Store.Open(OpenFlags.OpenExistingOnly);
       X509Certificate2Collection certificates = x509Store.Certificates;
       x509Store.Close();
-      List<string> list = new List<string>();
+      List<string> aliases = new List<string>();
       for (int i = 0; i < certificates.Count; i++) {
         X509Certificate2 cert = certificates[i];
 
@@ -19,10 +19,10 @@ namespace TORVAVAN {
             "Common name: " + GetSubjectShortName(cert) + " PrivateKey: " + cert.HasPrivateKey);
           Console.WriteLine("SerialNumber: " + cert.SerialNumber.ToUpper());
           if (cert.HasPrivateKey) {
-            foreach (X509KeyUsageExtension item in cert.Extensions.OfType<X509KeyUsageExtension>()) {
-              Console.WriteLine("KeyUsage: " + item.KeyUsages);
-              if ((item.KeyUsages & X509KeyUsageFlags.NonRepudiation) == X509KeyUsageFlags.NonRepudiation) {
-                list.Add(GetSubjectShortName(cert).ToUpper() + " - " + cert.SerialNumber.ToUpper());
+            foreach (X509KeyUsageExtension extension in cert.Extensions.OfType<X509KeyUsageExtension>()) {
+              Console.WriteLine("KeyUsage: " + extension.KeyUsages);
+              if ((extension.KeyUsages & X509KeyUsageFlags.NonRepudiation) == X509KeyUsageFlags.NonRepudiation) {
+                aliases.Add(GetSubjectShortName(cert).ToUpper() + " - " + cert.SerialNumber.ToUpper());
               }
             }
           }
@@ -31,7 +31,7 @@ namespace TORVAVAN {
         }
       }
 
-      return list.ToArray();
+      return aliases.ToArray();
     }
 
     public static byte[] GetCertByAlias(string alias) {
@@ -41,9 +41,7 @@ namespace TORVAVAN {
     public static byte[] SignFileHash(string alias, byte[] hash) {
       try {
         X509Certificate2 signingCertificate = GetSigningCertificate(alias);
-        byte[] result = SignUsingCertificate.SignData(signingCertificate, hash, null);
-        
-        return result;
+        return SignUsingCertificate.SignData(signingCertificate, hash, null);
       } catch (Exception ex) {
         Console.WriteLine("Exception: " + ex);
       }
