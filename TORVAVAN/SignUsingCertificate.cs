@@ -5,24 +5,24 @@ using System.Security.Permissions;
 
 namespace TORVAVAN {
   public static class SignUsingCertificate {
-    private const int Flag = 0x00040000; // CRYPT_ACQUIRE_ONLY_NCRYPT_KEY_FLAG: always a CNG key handle
+    private const int AcquireOnlyNCryptKeyFlag = 0x00040000; // CRYPT_ACQUIRE_ONLY_NCRYPT_KEY_FLAG: always a CNG key handle
 
     [SecurityPermission(SecurityAction.LinkDemand, UnmanagedCode = true)]
     public static byte[] SignData(X509Certificate certificate, byte[] hash, System.Security.SecureString pin) {
       if (hash == null)
         throw new ArgumentNullException("hash");
 
-      IntPtr providerHandle = IntPtr.Zero;
-      bool callerFreeProvider = false;
+      IntPtr keyHandle = IntPtr.Zero;
+      bool callerFreeKey = false;
       byte[] result;
       try {
         int keySpec = 0;
-        providerHandle = AcquireKey(certificate, pin, out keySpec, out callerFreeProvider);
-        result = CreateSignature(providerHandle, hash);
+        keyHandle = AcquireKey(certificate, pin, out keySpec, out callerFreeKey);
+        result = CreateSignature(keyHandle, hash);
       } finally {
-        if (callerFreeProvider) {
-          if (providerHandle != IntPtr.Zero) {
-            NativeMethods.NCryptFreeObject(providerHandle);
+        if (callerFreeKey) {
+          if (keyHandle != IntPtr.Zero) {
+            NativeMethods.NCryptFreeObject(keyHandle);
           }
         }
       }
@@ -32,31 +32,31 @@ namespace TORVAVAN {
 
     private static IntPtr AcquireKey(X509Certificate certificate, System.Security.SecureString pin, out int keySpec,
       out bool callerFree) {
-      IntPtr providerHandle = IntPtr.Zero;
+      IntPtr keyHandle = IntPtr.Zero;
       callerFree = false;
       keySpec = 0;
 
       try {
-        bool success = NativeMethods.CryptAcquireCertificatePrivateKey(certificate.Handle, Flag,
-          IntPtr.Zero, ref providerHandle, ref keySpec, ref callerFree);
+        bool success = NativeMethods.CryptAcquireCertificatePrivateKey(certificate.Handle, AcquireOnlyNCryptKeyFlag,
+          IntPtr.Zero, ref keyHandle, ref keySpec, ref callerFree);
 
         if (!success) {
           throw new Win32Exception();
         }
       } catch {
-        if (callerFree && providerHandle != IntPtr.Zero) {
-          NativeMethods.NCryptFreeObject(providerHandle);
+        if (callerFree && keyHandle != IntPtr.Zero) {
+          NativeMethods.NCryptFreeObject(keyHandle);
         }
         throw;
       }
 
-      return providerHandle;
+      return keyHandle;
     }
 
-    private static byte[] CreateSignature(IntPtr providerHandle, byte[] hash) {
+    private static byte[] CreateSignature(IntPtr keyHandle, byte[] hash) {
       int signatureSize = 0;
 
-      int error = NativeMethods.NCryptSignHash(providerHandle, IntPtr.Zero /*pPaddingInfo*/, hash, hash.Length,
+      int error = NativeMethods.NCryptSignHash(keyHandle, IntPtr.Zero /*pPaddingInfo*/, hash, hash.Length,
         null, signatureSize, ref signatureSize, /*dwFlags*/0);
 
       if (error != 0) {
@@ -65,7 +65,7 @@ namespace TORVAVAN {
       Console.WriteLine("Size of the signature: " + signatureSize);
 
       byte[] result = new byte[signatureSize];
-      error = NativeMethods.NCryptSignHash(providerHandle, IntPtr.Zero /*pPaddingInfo*/, hash, hash.Length,
+      error = NativeMethods.NCryptSignHash(keyHandle, IntPtr.Zero /*pPaddingInfo*/, hash, hash.Length,
         result, result.Length, ref signatureSize, /*dwFlags*/0);
 
       if (error != 0) {
@@ -82,7 +82,7 @@ namespace TORVAVAN {
       IntPtr certificateContext,
       Int32 flags,
       IntPtr reserved,
-      ref IntPtr providerHandle,
+      ref IntPtr keyHandle,
       ref int keySpec,
       ref bool callerFree
       );
